@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A patrol point: its transform marks where nurses and infected walk to.
+public class Waypoint : MonoBehaviour
+{
+}
