@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static int lastId;
         readonly int id = ++lastId;
-        public string name;
+        public virtual string name { get; set; }
 
         public int GetInstanceID() => id;
 
@@ -123,6 +123,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 

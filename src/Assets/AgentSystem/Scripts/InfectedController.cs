@@ -59,7 +59,7 @@ public class InfectedController : MonoBehaviour
             }
         }
 
-        if (collision.gameObject.tag == "Patient" && !objectHit && !collision.gameObject.GetComponent<PatientController>().isInfected && collision.gameObject.GetComponent<PatientController>().hasMask())
+        if (collision.gameObject.tag == "Masked" && (collision.gameObject.layer == 9 || collision.gameObject.layer == 12) && !objectHit && !collision.gameObject.GetComponent<PatientController>().isInfected && collision.gameObject.GetComponent<PatientController>().hasMask())
         {
             if (randomNumber < gameController.infection/10.0f)
             {
