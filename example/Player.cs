@@ -27,7 +27,7 @@ public static class Player
     public static bool Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        var keys = words.Skip(2).Select(w => Enum.TryParse(w, true, out KeyCode k) && !int.TryParse(w, out _) ? k : (KeyCode?)null).ToList();
+        var keys = words.Skip(2).Select(Key).ToList();
         switch (words.FirstOrDefault())
         {
             case "nurses" or "patients" or "infected" when words.Length == 1 || words.Length == 2 && int.TryParse(words[1], out _):
@@ -43,7 +43,7 @@ public static class Player
                 if (words[0] == "state") Game.SetInternalStateProperty(words[1] == "on");
                 else Game.ChangeAgentType(words[1] == "on");
                 break;
-            case "press" when words.Length == 2 && Enum.TryParse(words[1], true, out KeyCode key) && !int.TryParse(words[1], out _):
+            case "press" when words.Length == 2 && Key(words[1]) is KeyCode key:
                 Engine.Press(key);
                 return true;
             case "wait" when words.Length >= 2 && !keys.Contains(null) && float.TryParse(words[1], out var seconds) && seconds >= 0:
@@ -56,6 +56,8 @@ public static class Player
         Engine.Frame();
         return true;
     }
+
+    static KeyCode? Key(string word) => Enum.TryParse(word, true, out KeyCode key) && !int.TryParse(word, out _) ? key : null;
 
     public static string Screen()
     {
