@@ -25,6 +25,16 @@ public class AgentJobs : Play
         source.transform.position = new Vector3(85, 45, 0);
         Run("wait 0.1");
         Assert.True(Patient(target).isInfected);
+        Assert.Equal(1, Game.numberOfInfectedPatients);
+
+        // Past one masked during the contact, the next contact infects again.
+        var next = Spawn(Game.patient, 100, 300);
+        Patient(target).receiveMask();
+        source.transform.position = new Vector3(0, 45, -300);
+        Run("wait 0.1");
+        source.transform.position = new Vector3(100, 45, 285);
+        Run("wait 0.1");
+        Assert.True(Patient(next).isInfected);
     }
 
     [Fact]
@@ -43,6 +53,17 @@ public class AgentJobs : Play
         Run("wait 0.1");
         Assert.True(Patient(patient).isInfected);
         Assert.Equal(1, Game.numberOfInfectedPatients);
+
+        // Past a masked patient, the next contact infects again.
+        var masked = Spawn(Game.patient, -300, 300);
+        var next = Spawn(Game.patient, 300, -300);
+        Patient(masked).receiveMask();
+        foreach (var (x, z) in new[] { (0, 0), (-300, 285), (0, 0), (300, -285) })
+        {
+            infected.transform.position = new Vector3(x, 45, z);
+            Run("wait 0.1");
+        }
+        Assert.True(Patient(next).isInfected);
     }
 
     // Pairs that touch once each: an infected and a masked patient, a masked infected patient and a patient.
@@ -116,13 +137,19 @@ public class AgentJobs : Play
     public void NurseTakesASightingFromAnotherWithin100AndNotBeyond()
     {
         Stage();
-        StillNurse(0, -300);
+        var first = StillNurse(0, -300);
         var patient = Spawn(Game.patient, 0, -200);
         var near = StillNurse(80, -200);
         var far = StillNurse(150, -200);
         Run("wait 1.5");
         AssertGoesFor(near, patient);
         Assert.False(far.lastViewedStatus);
+
+        // Once it goes for an infected, it hands on no earlier sighting.
+        Patient(patient).receiveMask();
+        Spawn(Game.infected, -100, -150);
+        Run("wait 0.6");
+        Assert.Null(first.getNearbyPatients(patient.transform.position));
     }
 
     [Fact]

@@ -71,6 +71,11 @@ public class GameControllerJobs : Play
         Run("press X", "press Z");
         Assert.Equal(1, Time.timeScale);
         Assert.Equal(2, Tagged("Nurse").Length);
+
+        // More patients than houses: those left over spawn on the field.
+        Run("press C", "patients 40", "infected 1", "press Z");
+        Assert.Equal(32, Tagged("Patient").Length);
+        Assert.Single(Tagged("Infected"));
     }
 
     [Fact]

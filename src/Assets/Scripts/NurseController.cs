@@ -70,6 +70,8 @@ public class NurseController : MonoBehaviour
         Vector3 target_dir = Vector3.zero;
 
         unmaskedInfected.Clear();
+        unmaskedPtInfected.Clear();
+        unmaskedPatients.Clear();
 
         if(fieldOfViewInfo.infectedTargets.Count > 0)
         {
@@ -149,8 +151,6 @@ public class NurseController : MonoBehaviour
             return;
         }
 
-        unmaskedPtInfected.Clear();
-
         if(fieldOfViewInfo.ptInfectedTargets.Count > 0)
         {
             for(int i = 0; i < fieldOfViewInfo.ptInfectedTargets.Count; i++)
@@ -227,8 +227,6 @@ public class NurseController : MonoBehaviour
             nurseAgent.SetDestination(lastViewedPosition);
             return;
         }
-
-        unmaskedPatients.Clear();
 
         if(fieldOfViewInfo.patientTargets.Count > 0)
         {

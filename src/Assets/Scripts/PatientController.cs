@@ -47,7 +47,7 @@ public class PatientController : MonoBehaviour
     void OnCollisionEnter(Collision collision)
     {
         randomNumber = Random.Range(0.0f, 1.0f);
-        if(collision.gameObject.tag == "Patient" && objectHit == false && isInfected == true && !mask)
+        if(collision.gameObject.tag == "Patient" && objectHit == false && isInfected == true && !mask && !collision.gameObject.GetComponent<PatientController>().isInfected)
         {
             if(randomNumber < gameController.infection)
             {
@@ -60,7 +60,7 @@ public class PatientController : MonoBehaviour
                 objectHit = true;
             }
         }
-        if(collision.gameObject.tag == "Patient" && objectHit == false && isInfected == true && mask)
+        if(collision.gameObject.tag == "Patient" && objectHit == false && isInfected == true && mask && !collision.gameObject.GetComponent<PatientController>().isInfected)
         {
             if(randomNumber < gameController.infection/10)
             {
@@ -80,7 +80,7 @@ public class PatientController : MonoBehaviour
     
     void OnCollisionExit(Collision collision)
     {
-        if(collision.gameObject.tag == "Patient" && objectHit == true && isInfected == true)
+        if((collision.gameObject.tag == "Patient" || collision.gameObject.tag == "Masked") && objectHit == true && isInfected == true)
         {
             objectHit = false;
         }

@@ -276,7 +276,7 @@ public class GameController : MonoBehaviour
                 // Instantiate patients
                 for (int i = 0; i < patientSpawnCount; i++)
                 {
-                    if(Random.Range(0.0f, 1.0f) <= inHouseProbability)
+                    if(Random.Range(0.0f, 1.0f) <= inHouseProbability && listOfHouses.Count > 0)
                     {
                         int j = Random.Range(0, listOfHouses.Count);
                         listOfHouses[j].GetComponent<MeshRenderer>().material = redHouse;

@@ -75,7 +75,7 @@ public class InfectedController : MonoBehaviour
     }
     void OnCollisionExit(Collision collision)
     {
-        if (collision.gameObject.tag == "Patient")
+        if (collision.gameObject.tag == "Patient" || collision.gameObject.tag == "Masked")
         {
             if (objectHit)
             {
