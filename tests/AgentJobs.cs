@@ -1,4 +1,4 @@
-// Jobs 13-17: the people on the field, and the rules they rest on.
+// The people on the field, and the rules they rest on.
 using System.Linq;
 using Unity.MLAgents;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 1-12: the GameController's, driven as the player drives them.
+// The GameController's jobs, driven as the player drives them.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
